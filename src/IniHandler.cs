@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using GTA.UI;
 
 /// <summary>
 /// Holds the raw lines for rewriting on save, plus a flat key-to-value map, so a key that appears

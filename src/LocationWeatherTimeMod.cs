@@ -374,6 +374,7 @@ public class LocationWeatherTimeMod : Script
         // The menu pool is processed before the visibility check, so the settings menu still opens
         // and responds while the HUD is hidden.
         pool.Process();
+        weatherManager.OnTick();
         if (!isVisible) return;
 
         if (!textureDictLoaded)

@@ -360,11 +360,9 @@ public class Weather
         int remainingTime = weatherChangeInterval - elapsedTime;
         // Calculate the time remaining in minutes and seconds
         if (remainingTime > 0) {
-            // Minutes is the minutes component, not the total; anything an hour or longer loses
-            // its hours.
             TimeSpan timeRemaining = TimeSpan.FromMilliseconds(remainingTime);
             // When the time is already up, no message is sent at all.
-            string message = $"The weather is expected to change in approximately {timeRemaining.Minutes} minutes and {timeRemaining.Seconds} seconds.";
+            string message = $"The weather is expected to change in approximately {(int)timeRemaining.TotalMinutes} minutes and {timeRemaining.Seconds} seconds.";
             if (NotificationsOn) {
                 SendMessageToPhone("Los Santos Weather Service", message);
             }

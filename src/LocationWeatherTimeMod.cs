@@ -540,7 +540,9 @@ public class LocationWeatherTimeMod : Script
         else if (zoneName.Contains("CANNY")) return "Raton Canyon";
         else if (zoneName.Contains("CCREAK")) return "Cassidy Creek";
         else if (zoneName.Contains("CHAMH")) return "Chamberlain Hills";
+        else if (zoneName.Contains("MTCHIL")) return "Mount Chiliad";
         else if (zoneName.Contains("CHIL")) return "Vinewood Hills";
+        else if (zoneName.Contains("NCHU")) return "North Chumash";
         else if (zoneName.Contains("CHU")) return "Chumash";
         else if (zoneName.Contains("CMSW")) return "Chiliad Mountain State Wilderness";
         else if (zoneName.Contains("COSI")) return "Countryside";
@@ -576,14 +578,13 @@ public class LocationWeatherTimeMod : Script
         else if (zoneName.Contains("LMESA")) return "La Mesa";
         else if (zoneName.Contains("LOSPUER")) return "La Puerta";
         else if (zoneName.Contains("LOSSF")) return "Los Santos Freeway";
+        else if (zoneName.Contains("WMIRROR")) return "West Mirror Drive";
         else if (zoneName.Contains("MIRR")) return "Mirror Park";
         else if (zoneName.Contains("MORN")) return "Morningwood";
         else if (zoneName.Contains("MOVIE")) return "Richards Majestic";
-        else if (zoneName.Contains("MTCHIL")) return "Mount Chiliad";
         else if (zoneName.Contains("MTGORDO")) return "Mount Gordo";
         else if (zoneName.Contains("MTJOSE")) return "Mount Josiah";
         else if (zoneName.Contains("MURRI")) return "Murrieta Heights";
-        else if (zoneName.Contains("NCHU")) return "North Chumash";
         else if (zoneName.Contains("OBSERV")) return "Galileo Observatory";
         else if (zoneName.Contains("OCEANA")) return "Pacific Ocean";
         else if (zoneName.Contains("PALCOV")) return "Paleto Cove";
@@ -616,10 +617,9 @@ public class LocationWeatherTimeMod : Script
         else if (zoneName.Contains("UTOPIAG")) return "Utopia Gardens";
         else if (zoneName.Contains("VCANA")) return "Vespucci Canals";
         else if (zoneName.Contains("VESP")) return "Vespucci";
+        else if (zoneName.Contains("WVINE")) return "West Vinewood";
         else if (zoneName.Contains("VINE")) return "Vinewood";
         else if (zoneName.Contains("WINDF")) return "Ron Alternates Wind Farm";
-        else if (zoneName.Contains("WMIRROR")) return "West Mirror Drive";
-        else if (zoneName.Contains("WVINE")) return "West Vinewood";
         else if (zoneName.Contains("ZANCUDO")) return "Zancudo River";
         else if (zoneName.Contains("ZENORA")) return "Senora Freeway";
         else return "Unknown Region";

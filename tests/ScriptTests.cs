@@ -30,6 +30,21 @@ public class ScriptTests
         }
     }
 
+    [Theory]
+    [InlineData("MTCHIL", "Mount Chiliad")]
+    [InlineData("NCHU", "North Chumash")]
+    [InlineData("WVINE", "West Vinewood")]
+    [InlineData("WMIRROR", "West Mirror Drive")]
+    [InlineData("CHIL", "Vinewood Hills")]
+    public void LocationShowsTheRegionOfALongerZoneCode(string zone, string region)
+    {
+        Host.PutPlayer(new Vector3(1, 2, 3), 0f, zone, "Route 68");
+        using (var session = new Session(""))
+        {
+            Assert.Contains(Session.Texts(session.Frame()), t => t.text == "Route 68\n" + region);
+        }
+    }
+
     [Fact]
     public void ForecastKeyShowsFourColumnsAndSavesTheMode()
     {

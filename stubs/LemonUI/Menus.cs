@@ -90,7 +90,7 @@ namespace LemonUI.Menus
             Title = title;
         }
 
-        public string Title { get; }
+        protected string Title { get; }
         public string Description { get; set; }
 
         internal virtual void Step(int direction)

@@ -176,6 +176,7 @@ public class Weather
         else
         {
             // Resetting here lets the next storm set up hurricane effects again.
+            if (hurricaneInitialized) EndHurricane();
             hurricaneInitialized = false;
         }
     }
@@ -202,6 +203,13 @@ public class Weather
 
         // Enhance rain intensity
         Function.Call(Hash.SET_RAIN_FX_INTENSITY, HURRICANE_RAIN_INTENSITY);
+    }
+
+    private void EndHurricane()
+    {
+        // -1 hands wind speed and rain intensity back to the weather.
+        Function.Call(Hash.SET_WIND_SPEED, -1f);
+        Function.Call(Hash.SET_RAIN_FX_INTENSITY, -1f);
     }
 
     private void TriggerLightningAndThunder()
@@ -335,6 +343,7 @@ public class Weather
                 hurricaneInitialized = true;
             }
             else {
+                if (hurricaneInitialized) EndHurricane();
                 hurricaneInitialized = false;
             }
         }

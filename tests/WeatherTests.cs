@@ -69,6 +69,22 @@ public class WeatherTests
     }
 
     [Fact]
+    public void HurricaneHandsWindAndRainBackWhenTheStormEnds()
+    {
+        World.Weather = GTA.Weather.ThunderStorm;
+        using (var session = new Session(Changer("ChangeInterval = 100000\nWeatherTransitionDuration = 1\nHurricaneIsOn = true\n", ("Clear", 1))))
+        {
+            Assert.Contains("SET_WIND_SPEED 50", session.Frame());
+            Host.Wait(100001);
+            session.Frame();
+            Host.Wait(1000);
+            string[] cleared = session.Frame();
+            Assert.Contains("SET_WIND_SPEED -1", cleared);
+            Assert.Contains("SET_RAIN_FX_INTENSITY -1", cleared);
+        }
+    }
+
+    [Fact]
     public void ManagerCallsChangeNowPostTheWholeMinutesAndSetTheBlendLength()
     {
         World.Weather = GTA.Weather.Clear;

@@ -230,7 +230,7 @@ public class Weather
 
     private void ApplyScreenShake()
     {
-        Function.Call(Hash.SHAKE_CAM, "SMALL_EXPLOSION_SHAKE", 0.1f);
+        Function.Call(Hash.SHAKE_GAMEPLAY_CAM, "SMALL_EXPLOSION_SHAKE", 0.1f);
     }
 
     public void AddHalloweenProps() {
@@ -381,8 +381,9 @@ public class Weather
     public void SendMessageToPhone(string sender, string message) {
         Function.Call(Hash.BEGIN_TEXT_COMMAND_THEFEED_POST, "STRING");
         Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME, message);
-        // Shows a feed ticker post with the news icon; "~b~" colours the sender's name.
-        Function.Call(Hash.END_TEXT_COMMAND_THEFEED_POST_TICKER, "news_weazelnews", "news_weazelnews", true, 0, "~b~" + sender);
+        // Shows a feed post with the news icon, then posts it to the ticker; "~b~" colours the sender's name.
+        Function.Call(Hash.END_TEXT_COMMAND_THEFEED_POST_MESSAGETEXT, "news_weazelnews", "news_weazelnews", true, 0, "~b~" + sender, "");
+        Function.Call(Hash.END_TEXT_COMMAND_THEFEED_POST_TICKER, false, true);
     }
 
     /// <summary>

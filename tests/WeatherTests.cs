@@ -64,7 +64,7 @@ public class WeatherTests
             Assert.Equal(1, storm.Count(l => l.StartsWith("SET_RAIN_FX_INTENSITY 5")));
             int flash = Array.IndexOf(storm, "FORCE_LIGHTNING_FLASH");
             Assert.StartsWith("PLAY_SOUND -1 \"THUNDER\"", storm[flash + 1]);
-            Assert.StartsWith("SHAKE_CAM", storm[flash + 2]);
+            Assert.StartsWith("SHAKE_GAMEPLAY_CAM", storm[flash + 2]);
         }
     }
 

@@ -14,6 +14,7 @@ namespace GTA.Native
         DRAW_RECT,
         DRAW_SPRITE,
         END_TEXT_COMMAND_DISPLAY_TEXT,
+        END_TEXT_COMMAND_THEFEED_POST_MESSAGETEXT,
         END_TEXT_COMMAND_THEFEED_POST_TICKER,
         FORCE_LIGHTNING_FLASH,
         GET_NAME_OF_ZONE,
@@ -30,7 +31,7 @@ namespace GTA.Native
         SET_TEXT_SCALE,
         SET_WEATHER_TYPE_TRANSITION,
         SET_WIND_SPEED,
-        SHAKE_CAM
+        SHAKE_GAMEPLAY_CAM
     }
 
     public class InputArgument

@@ -217,8 +217,6 @@ public class Weather
         // Simulate lightning at random intervals
         if (random.NextDouble() < 0.05) // Adjust likelihood as needed
         {
-            // The position is read, but nothing later in this method uses it.
-            Vector3 lightningPosition = Game.Player.Character.Position;
             Function.Call(Hash.FORCE_LIGHTNING_FLASH); 
             // Play a thunder sound
             Function.Call(Hash.PLAY_SOUND, -1, "THUNDER", "HUD_AWARDS", false, 0, true);

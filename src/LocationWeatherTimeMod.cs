@@ -491,10 +491,10 @@ public class LocationWeatherTimeMod : Script
         {
             // The first change is timeUntilNext away, and each later one is a further full
             // interval on. The code treats these as milliseconds of real time.
-            int ticksDiff = timeUntilNext + i * interval;
+            int millisecondsAhead = timeUntilNext + i * interval;
             // Each real second counts as 30 in-game seconds. For example, 90000 ms gives 90 s × 30
             // = 2700 game seconds, which is 45 in-game minutes ahead.
-            double gameSecondsDiff = ticksDiff / 1000.0 * 30;
+            double gameSecondsDiff = millisecondsAhead / 1000.0 * 30;
             DateTime futureTime = World.CurrentDate.AddSeconds(gameSecondsDiff);
             string timeStr = $"{futureTime.Hour:00}:{futureTime.Minute:00}";
             // This assumes the weather manager returned at least count entries. A shorter list
